@@ -10,6 +10,7 @@ using Microsoft.Xrm.Sdk.Messages;
 using Microsoft.Xrm.Sdk.Metadata;
 using XrmToolBox;
 using System.Diagnostics;
+using Label = System.Windows.Forms.Label;
 
 
 namespace Norverel.Tool.URLBuilder
