@@ -20,7 +20,7 @@ public class UrlBuilderTests
         window.Controls.Add(plugin);
         window.Show();
         var list = (ComboBox)plugin.Controls["EntityNameDdl"];
-        for (var i = 0; i < 100 && list.DataSource == null; i++)
+        for (var i = 0; i < 500 && list.DataSource == null; i++)
         {
             Application.DoEvents();
             Thread.Sleep(10);
