@@ -62,6 +62,12 @@ namespace Norverel.Tool.URLBuilder
             e =>
             {
                 // This runs back on the UI thread, where the combo box may be assigned.
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.Message);
+                    return;
+                }
+
                 EntityNameDdl.DataSource = e.Result;
             },
             e => { }, null, 340, 150);

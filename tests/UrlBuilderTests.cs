@@ -31,10 +31,9 @@ public class UrlBuilderTests
     static string[] Entities(UrlBuilder plugin) =>
         ((ComboBox)plugin.Controls["EntityNameDdl"]).Items.Cast<string>().ToArray();
 
-    // Clicks Generate URL with the GUID given; answers the URL box and whether a message box was shown (and closed).
-    static (string Url, bool Message) Generate(UrlBuilder plugin, string guid)
+    // Runs act, closing each message box that it shows; answers whether one was shown.
+    static bool Messages(Action act)
     {
-        plugin.Controls["RecordGuidTextBox"].Text = guid;
         var message = false;
         var timer = new System.Windows.Forms.Timer { Interval = 100 };
         timer.Tick += (s, e) =>
@@ -46,8 +45,16 @@ public class UrlBuilderTests
             }
         };
         timer.Start();
-        ((Button)plugin.Controls["GenerateButton"]).PerformClick();
+        act();
         timer.Stop();
+        return message;
+    }
+
+    // Clicks Generate URL with the GUID given; answers the URL box and whether a message box was shown (and closed).
+    static (string Url, bool Message) Generate(UrlBuilder plugin, string guid)
+    {
+        plugin.Controls["RecordGuidTextBox"].Text = guid;
+        var message = Messages(() => ((Button)plugin.Controls["GenerateButton"]).PerformClick());
         return (plugin.Controls["GeneratedUrlTextBox"].Text, message);
     }
 
@@ -67,10 +74,14 @@ public class UrlBuilderTests
     }
 
     [Fact]
-    public void LoadWithNoMetadataOrNoService()
+    public void LoadWithNoMetadataNoServiceOrAFailedRequest()
     {
         Assert.Equal(new[] { "There is no Entity Available." }, Entities(Start(OnPremises("5555"), new Organization())));
         Assert.Empty(Entities(Start(OnPremises("5555"), null)));
+        // An organization holding no list at all throws on the metadata request: the error is shown.
+        UrlBuilder failed = null;
+        Assert.True(Messages(() => failed = Start(OnPremises("5555"), new Organization(null))));
+        Assert.Empty(Entities(failed));
     }
 
     [Fact]
